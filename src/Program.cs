@@ -211,7 +211,15 @@ namespace NativeFlashLauncher
                 }
                 
                 // Check for updates
-                bool canStart = CheckAndPromptUpdateAsync().GetAwaiter().GetResult();
+                // Pumped like the waits above: the splash installed the WinForms synchronization
+                // context, so a blocking wait would keep the await from resuming on this thread.
+                var updateTask = CheckAndPromptUpdateAsync();
+                while (!updateTask.IsCompleted)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+                bool canStart = updateTask.Result;
 
                 // False means the update dialog was shown, whatever its outcome.
                 if (!canStart)
