@@ -15,7 +15,6 @@ namespace NativeFlashLauncher.Forms
         private ToolStripButton btnAngleGuide;
         private RulerForm rulerForm;
         private RegisteredWaitHandle showWindowWait;
-        private System.ComponentModel.IContainer components = null;
 
         public MainForm()
         {
@@ -80,19 +79,6 @@ namespace NativeFlashLauncher.Forms
             showWindowWait?.Unregister(null);
             Application.Exit();
         }
-
-        #region Dispose
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
-        #endregion
 
         private void InitializeComponent()
         {

@@ -12,7 +12,6 @@ namespace NativeFlashLauncher.Forms
     {
         private Label lblMessage;
         private Button btnOk;
-        private System.ComponentModel.IContainer components = null;
 
         public SingleInstanceForm()
         {
@@ -35,19 +34,6 @@ namespace NativeFlashLauncher.Forms
                 }
             }
         }
-
-        #region Dispose
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
-        #endregion
 
         private void InitializeComponent()
         {

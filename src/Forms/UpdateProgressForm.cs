@@ -18,7 +18,6 @@ namespace NativeFlashLauncher.Forms
         private ProgressBar progressBar;
         private Button btnUpdate;
         private Button btnExit;
-        private System.ComponentModel.IContainer components = null;
 
         public UpdateProgressForm(string latestVersion, string downloadUrl)
         {
@@ -60,19 +59,6 @@ namespace NativeFlashLauncher.Forms
         {
             this.Close();
         }
-
-        #region Dispose
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
-        #endregion
 
         private void InitializeComponent()
         {
