@@ -12,6 +12,9 @@ namespace NativeFlashLauncher.Forms
     {
         private PictureBox pictureBox;
 
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         /// <summary>
         /// The order matters: InitializeComponent sets 800x600, then LoadRulerImage replaces that
         /// with the fitted image size. A missing image leaves 800x600.
@@ -71,8 +74,13 @@ namespace NativeFlashLauncher.Forms
                 }
 
                 IntPtr hIcon = bmp.GetHicon();
-                Icon icon = Icon.FromHandle(hIcon);
-                return (Icon)icon.Clone();
+                using (Icon icon = Icon.FromHandle(hIcon))
+                {
+                    // The clone owns its own handle, so the one from GetHicon is freed here.
+                    Icon copy = (Icon)icon.Clone();
+                    DestroyIcon(hIcon);
+                    return copy;
+                }
             }
         }
 
@@ -86,6 +94,7 @@ namespace NativeFlashLauncher.Forms
                 {
                     // Image.FromFile keeps table.png open for as long as the image lives.
                     Image rulerImage = Image.FromFile(imagePath);
+                    this.Disposed += (s, e) => rulerImage.Dispose();
                     
                     pictureBox = new PictureBox
                     {
