@@ -196,10 +196,10 @@ namespace NativeFlashLauncher
                     Application.DoEvents();
                     
                     // Load config asynchronously
-                    var configTask2 = splash.InitializeAsync();
+                    var splashTask = splash.InitializeAsync();
                     
                     // Wait for config to load
-                    while (!configTask2.IsCompleted)
+                    while (!splashTask.IsCompleted)
                     {
                         Application.DoEvents();
                         Thread.Sleep(10);
