@@ -22,7 +22,7 @@ namespace NativeFlashLauncher.Forms
         /// Progress steps are 0, 50 and 100, with at least 700 ms of delay in total. Exceptions
         /// from ConfigService.InitializeAsync end up in the returned task.
         /// </summary>
-        public async System.Threading.Tasks.Task InitializeAsync()
+        public async Task InitializeAsync()
         {
             UpdateProgress(0, "Memulakan...");
             await Task.Delay(300);
