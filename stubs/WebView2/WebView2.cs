@@ -30,11 +30,8 @@ namespace Microsoft.Web.WebView2.Core
 
         public CoreWebView2Environment Environment { get; }
 
-        public string Source { get; private set; }
-
         public async void Navigate(string uri)
         {
-            Source = uri;
             try
             {
                 using (var client = new WebClient())
