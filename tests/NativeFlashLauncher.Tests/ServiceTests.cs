@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -97,8 +98,9 @@ namespace NativeFlashLauncher.Tests
                 byte[] setup = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebView2Setup.exe"));
                 using (var server = new TestServer(new Dictionary<string, byte[]> { ["/setup.exe"] = setup }))
                 {
-                    var messages = new List<string>();
-                    var progress = new Progress<string>(messages.Add);
+                    // Progress<T> reports on the thread pool here, so the messages go into a concurrent queue.
+                    var messages = new ConcurrentQueue<string>();
+                    var progress = new Progress<string>(messages.Enqueue);
 
                     UrlConfig.Instance.WebView2SetupUrl = server.Url + "missing.exe";
                     Assert.False(await WebView2RuntimeChecker.InstallWebView2RuntimeAsync(progress));
